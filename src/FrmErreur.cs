@@ -234,8 +234,8 @@ namespace NorroNo
 			}
 			mail.Body = strBody;
 
-			SmtpClient smtp = new SmtpClient("smtp.mailhost.example");
-			smtp.Port = 587;
+			SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"] ?? "smtp.mailhost.example");
+			smtp.Port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"] ?? "587");
 			smtp.Credentials = new System.Net.NetworkCredential("bug@sender.example", "SMTP_PASSWORD");
 
 			try
