@@ -38,7 +38,7 @@ namespace NorroNo.Tests
 					if (frmErreur != null)
 					{
 						timer.Stop();
-						sMessage = frmErreur.Controls.Find("RTxtMess", true)[0].Text;
+						sMessage = FrmErreurTests.Texte(frmErreur, "RTxtMess");
 						frmErreur.Controls.OfType<Button>().Single(b => b.Text == "Fermer").PerformClick();
 					}
 				};

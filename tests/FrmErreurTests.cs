@@ -16,7 +16,7 @@ namespace NorroNo.Tests
 			ClBoiteMail.Vider();
 		}
 
-		private static string Texte(Form frm, string sNom)
+		internal static string Texte(Form frm, string sNom)
 		{
 			return frm.Controls.Find(sNom, true)[0].Text;
 		}
