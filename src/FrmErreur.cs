@@ -165,10 +165,12 @@ namespace NorroNo
 			string strBody = "Ce message a été envoyé automatiquement, vous ne pouvez pas y répondre \n";
 			strBody += "\nOrdinateur : " + System.Net.Dns.GetHostName() + "\n";
 			strBody += "Date : " + System.DateTime.Now.ToString() + "\n";
-			if (WindowsIdentity.GetCurrent().Name.Length > 0)
+			WindowsIdentity Identite = WindowsIdentity.GetCurrent();
+			if (Identite.Name.Length > 0)
 			{
-				strBody += "Utilisateur : " + WindowsIdentity.GetCurrent().Name + "\n";
+				strBody += "Utilisateur : " + Identite.Name + "\n";
 			}
+			Identite.Dispose();
 
 			// The message-based constructors never set Excep, so this branch reports the fields
 			// passed in and the other reports the exception.
@@ -207,12 +209,12 @@ namespace NorroNo
 				StackTrace st = new StackTrace(Excep, true);
 
 				strBody += "\n - Application : \n" + Application.ProductName;
-				// The last frame is the one furthest from the throw point, where the exception
-				// left the trace.
-				strBody += "\n - Class : \n" + st.GetFrame(st.FrameCount - 1).GetMethod().ReflectedType.Name;
-				strBody += "\n - Method : \n" + st.GetFrame(st.FrameCount - 1).GetMethod().ToString();
-				strBody += "\n - Ligne Erreur : \n" + st.GetFrame(st.FrameCount - 1).GetFileLineNumber().ToString();
-				strBody += "\n - Colonne Erreur : \n" + st.GetFrame(st.FrameCount - 1).GetFileColumnNumber().ToString();
+				// The first frame is the throw point. An exception that was never thrown has no
+				// frame, and the null-conditional leaves these fields empty.
+				strBody += "\n - Class : \n" + st.GetFrame(0)?.GetMethod().ReflectedType.Name;
+				strBody += "\n - Method : \n" + st.GetFrame(0)?.GetMethod().ToString();
+				strBody += "\n - Ligne Erreur : \n" + st.GetFrame(0)?.GetFileLineNumber().ToString();
+				strBody += "\n - Colonne Erreur : \n" + st.GetFrame(0)?.GetFileColumnNumber().ToString();
 
 				// The SqlException fields are read only when Source names the SqlClient provider.
 				if (Excep.Source == ".Net SqlClient Data Provider")
@@ -236,7 +238,8 @@ namespace NorroNo
 
 			SmtpClient smtp = new SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"] ?? "smtp.mailhost.example");
 			smtp.Port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"] ?? "587");
-			smtp.Credentials = new System.Net.NetworkCredential("bug@sender.example", "SMTP_PASSWORD");
+			smtp.EnableSsl = bool.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpSsl"] ?? "true");
+			smtp.Credentials = new System.Net.NetworkCredential("bug@sender.example", System.Configuration.ConfigurationManager.AppSettings["SmtpPassword"]);
 
 			try
 			{
@@ -246,6 +249,11 @@ namespace NorroNo
 			catch
 			{
 				return (false);
+			}
+			finally
+			{
+				mail.Dispose();
+				smtp.Dispose();
 			}
 		}
 

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -60,6 +61,8 @@ namespace NorroNo.Tests
 			Assert.Contains("Application : App\nTitre : Titre\nFenêtre en cours : FrmClient\nRequête en cours : SELECT 1\nErreur :\nMontant négatif", sMail);
 		}
 
+		// hors ligne, pour que la pile de l'exception ait deux méthodes
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void Lancer()
 		{
 			throw new InvalidOperationException("Stock vide");
@@ -76,32 +79,46 @@ namespace NorroNo.Tests
 			{
 				new FrmErreur("App", ex).Dispose();
 				string sMail = ClBoiteMail.Lire();
-				Assert.Contains("\n - Class : \nFrmErreurTests\n - Method : \nVoid MailDeLExceptionLevee()\n", sMail);
+				Assert.Contains("\n - Class : \nFrmErreurTests\n - Method : \nVoid Lancer()\n", sMail);
 				Assert.Contains("\n - Message :\nStock vide\n", sMail);
 				Assert.Contains("\n - StackTrace :\n" + ex.StackTrace, sMail);
 				Assert.DoesNotContain("SQL", sMail);
 			}
+			// une exception jamais levée n'a pas de pile
+			ClBoiteMail.Vider();
+			new FrmErreur("App", new InvalidOperationException("Stock vide")).Dispose();
+			Assert.Contains("\n - Class : \n\n - Method : \n\n", ClBoiteMail.Lire());
 		}
 
-		[Fact]
-		public void SendMailRendFauxSansServeur()
+		/// <summary>
+		/// SendMail sous un autre réglage de l'App.config : sous Mono, ConfigurationManager.AppSettings
+		/// rend une copie en lecture seule, on change donc la configuration qu'elle copie.
+		/// </summary>
+		private static bool SendMailAvec(string sCle, string sValeur)
 		{
-			// sous Mono, ConfigurationManager.AppSettings rend une copie en lecture seule : on change la configuration qu'elle copie
 			object Systeme = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-			KeyValueConfigurationElement Port = ((Configuration)Systeme.GetType().GetProperty("Configuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Systeme)).AppSettings.Settings["SmtpPort"];
-			string sPort = Port.Value;
-			Port.Value = PortFerme().ToString();
+			KeyValueConfigurationElement Reglage = ((Configuration)Systeme.GetType().GetProperty("Configuration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Systeme)).AppSettings.Settings[sCle];
+			string sAncienne = Reglage.Value;
+			Reglage.Value = sValeur;
 			try
 			{
 				using (FrmErreur frm = new FrmErreur("App", "Division impossible"))
 				{
-					Assert.False(frm.SendMail());
+					return frm.SendMail();
 				}
 			}
 			finally
 			{
-				Port.Value = sPort;
+				Reglage.Value = sAncienne;
 			}
+		}
+
+		[Fact]
+		public void SendMailRendFauxSansServeurOuSansChiffrement()
+		{
+			Assert.False(SendMailAvec("SmtpPort", PortFerme().ToString()));
+			// stubs/smtp-server n'offre pas STARTTLS : le rapport ne part pas en clair
+			Assert.False(SendMailAvec("SmtpSsl", "true"));
 			using (FrmErreur frm = new FrmErreur("App", "Division impossible"))
 			{
 				Assert.True(frm.SendMail());
